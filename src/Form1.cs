@@ -528,7 +528,7 @@ namespace PocketPasteNew
         /// <summary>
         /// Example: 1500 bytes rounds up to "2 KB". 3,500,000 bytes is "3.34 MB".
         /// </summary>
-        private static String GetSizeString(long sz)
+        internal static String GetSizeString(long sz)
         {
             if (sz < 1024)
                 return sz + " bytes";
