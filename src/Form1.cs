@@ -272,6 +272,10 @@ namespace PocketPasteNew
                     timer2.Stop();
                     timer2.Dispose();
 
+                    // Mono's NotifyIcon does not add itself to components, so the tray icon is
+                    // removed here.
+                    notifyIcon1.Dispose();
+
 					components.Dispose();
 				}
 			}
@@ -695,6 +699,11 @@ namespace PocketPasteNew
                     // deleted.
                     bool del = !(pi.format == PasteFormats.File);
                     CopyFile(pasteData, actual, target, del);
+                }
+                else if (pi.format != PasteFormats.File)
+                {
+                    // Nothing is copied after a Cancel, so the temporary file is removed here.
+                    File.Delete(actual);
                 }
 
             }
