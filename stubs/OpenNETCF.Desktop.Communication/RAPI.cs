@@ -177,6 +177,8 @@ namespace OpenNETCF.Desktop.Communication
             string path = Local(deviceFile);
             if (File.Exists(path) && !overwrite)
                 throw new RAPIException("The file exists: " + deviceFile);
+            if (Directory.Exists(path))
+                throw new RAPIException("A directory has that name: " + deviceFile);
             if (!Directory.Exists(Path.GetDirectoryName(path)))
                 throw new RAPIException("The directory does not exist: " + deviceFile);
             Io(() => { File.Copy(localFile, path, overwrite); return 0; });

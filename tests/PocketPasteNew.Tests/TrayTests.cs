@@ -58,6 +58,7 @@ namespace PocketPasteNew.Tests
                 Ui.Call(f, "updateIcon");
                 Assert.Equal(Ui.Text("TrayIconTransferring", Version), Ui.Tip(f));
                 Ui.Set(f, "bTransferring", false);
+                File.Delete(source);
             }
         }
 
