@@ -37,11 +37,15 @@ namespace PocketPasteNew
             if (text != null)
             {
                 texts[PasteFormats.Text] = text;
-                if (data.GetData(DataFormats.Rtf) is string)
-                    texts[PasteFormats.Rtf] = data.GetData(DataFormats.Rtf);
-                if (data.GetData(DataFormats.Html) is string)
-                    texts[PasteFormats.Html] = data.GetData(DataFormats.Html);
+                Keep(PasteFormats.Rtf, data.GetData(DataFormats.Rtf));
+                Keep(PasteFormats.Html, data.GetData(DataFormats.Html));
             }
+        }
+
+        private void Keep(PasteFormats f, object value)
+        {
+            if (value is string)
+                texts[f] = value;
         }
 
         public bool IsFile()
