@@ -64,6 +64,7 @@ namespace PocketPasteNew
 		private System.Windows.Forms.Panel panelGap2;
 		private System.Windows.Forms.Panel panelIconUpdate;
 		private bool bDateTimeValid=true;
+		private Font illegalFont, goodFont;
 
 		public SettingsDialog(RAPI rapi)
 		{
@@ -595,16 +596,16 @@ namespace PocketPasteNew
 				{
 					string dir = this.textBoxDir.Text;
 					dir = dir.Replace("/", "\\");
-					if (listBox1.Items.Contains(dir))
-					{
-						MessageBox.Show("That path already exists in the list.\n\nTo remove a path, right-click on it and choose 'delete' from the menu.", "Path Exists", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-						break;
-					}
 					// Drops one trailing backslash so that "\Temp\" is stored as "\Temp". The root
 					// "\" is kept as it is.
 					if (!dir.Equals(@"\") && dir.EndsWith(@"\"))
 					{
 						dir = dir.Substring(0, dir.Length - 1);
+					}
+					if (listBox1.Items.Contains(dir))
+					{
+						MessageBox.Show("That path already exists in the list.\n\nTo remove a path, right-click on it and choose 'delete' from the menu.", "Path Exists", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+						break;
 					}
 					if (dirExists(dir))
 					{
@@ -699,14 +700,12 @@ namespace PocketPasteNew
 			try
 			{
 				using (RegistryKey HKCU = Registry.CurrentUser)
+				using (RegistryKey sub = HKCU.OpenSubKey("Software", true))
+				using (RegistryKey ms = sub.OpenSubKey("Microsoft", true))
+				using (RegistryKey win = ms.OpenSubKey("Windows", true))
+				using (RegistryKey cur = win.OpenSubKey("CurrentVersion", true))
+				using (RegistryKey runKey = cur.OpenSubKey("Run", true))
 				{
-					RegistryKey sub = HKCU.OpenSubKey("Software", true);
-					RegistryKey ms = sub.OpenSubKey("Microsoft", true);
-					RegistryKey win = ms.OpenSubKey("Windows", true);
-					RegistryKey cur = win.OpenSubKey("CurrentVersion", true);
-
-					RegistryKey runKey = cur.OpenSubKey("Run", true);
-
 					if (b)
 					{
 						runKey.SetValue("PocketPaste", Application.ExecutablePath);
@@ -989,8 +988,12 @@ namespace PocketPasteNew
 		{
 			// An empty format is reported as disabled without changing bDateTimeValid. A format
 			// that DateTime.ToString rejects clears bDateTimeValid.
-			Font illegalFont = new Font(this.labelDateTimeFormatExample.Font, FontStyle.Italic);
-			Font goodFont = new Font(this.labelDateTimeFormatExample.Font, FontStyle.Regular);
+			// The two fonts are made once, on the first call, and then shared by every later one.
+			if (goodFont == null)
+			{
+				illegalFont = new Font(this.labelDateTimeFormatExample.Font, FontStyle.Italic);
+				goodFont = new Font(this.labelDateTimeFormatExample.Font, FontStyle.Regular);
+			}
 			if (this.comboBoxDateTime.Text.Trim().Length == 0)
 			{
 				this.labelDateTimeFormatExample.Font = illegalFont;
