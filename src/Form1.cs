@@ -51,14 +51,14 @@ namespace PocketPasteNew
             rapi = null;
 
             // This is a System.Timers.Timer, so its Elapsed handler runs on a thread-pool thread,
-            // not the UI thread. It is enabled here and again started and stopped around each copy
-            // in CopyFile.
+            // not the UI thread. It shows the progress of a copy, so it runs only while CopyFile
+            // has it started.
             timer2 = new System.Timers.Timer(1000);
             timer2.AutoReset = true;
             timer2.Elapsed += new System.Timers.ElapsedEventHandler(timer2_Elapsed);
             
-            // Enable the Timer.
-            timer2.Enabled = true;
+            // The Timer stays off until the first copy.
+            timer2.Enabled = false;
 
             rm = new ResourceManager("PocketPasteNew.strings", Assembly.GetExecutingAssembly());
             pasteAsIndex = menuItemPasteAs.Index;
@@ -649,6 +649,9 @@ namespace PocketPasteNew
                 // While this flag is set, the menu shows "transferring" and a double-click on the
                 // icon is ignored, even while the filename dialog is open.
                 bPreparingTransfer = true;
+                // Timer ticks renew the pasteData field while the dialogs are open, so the copy
+                // keeps the snapshot taken here.
+                PasteData data = pasteData;
                 string source = pi.filename;
                 string actual = null;
 
@@ -698,7 +701,7 @@ namespace PocketPasteNew
                     // so that file is deleted once the copy finishes. A real copied file is never
                     // deleted.
                     bool del = !(pi.format == PasteFormats.File);
-                    CopyFile(pasteData, actual, target, del);
+                    CopyFile(data, actual, target, del);
                 }
                 else if (pi.format != PasteFormats.File)
                 {
@@ -786,9 +789,9 @@ namespace PocketPasteNew
 
                     while (true)
                     {
-                        // The free-space check measures the current clipboard snapshot (the
-                        // field), not the data parameter.
-                        if (!checkFreeSpace(pasteData))
+                        // The free-space check measures the data being copied, not the pasteData
+                        // field, which timer ticks renew while a dialog is open.
+                        if (!checkFreeSpace(data))
                             break; // User chose to abort because there is not enough space
 
                         overwrite = false;
@@ -1304,7 +1307,7 @@ namespace PocketPasteNew
 
         private static void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
         {
-
+            MessageBox.Show(e.Exception.Message, "PocketPaste", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         /// <summary>
