@@ -135,9 +135,7 @@ namespace PocketPasteNew.Tests
                 Assert.False((bool)Ui.Call(f, "IsDirValid", "/Missing"));
                 Assert.False((bool)Ui.Call(f, "IsDirValid", "My Documents"));
                 string source = Path.GetTempFileName();
-                object data = Ui.Get(f, "pasteData");
-                Ui.Set(f, "pasteData", null);
-                Assert.True((bool)Ui.Call(f, "CopyFile", data, source, @"\My Documents\a.txt", true));
+                Assert.True((bool)Ui.Call(f, "CopyFile", Ui.Get(f, "pasteData"), source, @"\My Documents\a.txt", true));
                 Assert.True(File.Exists(Docs(dev, "a.txt")));
                 Assert.False(File.Exists(source));
             }

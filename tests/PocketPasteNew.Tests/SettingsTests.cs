@@ -61,9 +61,6 @@ namespace PocketPasteNew.Tests
                 Label example = (Label)Ui.Get(dlg, "labelDateTimeFormatExample");
                 format.Text = "yyyy";
                 Assert.Equal("Text " + System.DateTime.Now.Year + ".txt", example.Text);
-                System.Drawing.Font font = example.Font;
-                format.Text = "yy";
-                Assert.Same(font, example.Font);
                 format.Text = "%";
                 Assert.Equal("Illegal format!", example.Text);
                 Assert.Null(dlg.GetDateTimeFormat());

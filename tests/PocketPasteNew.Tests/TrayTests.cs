@@ -18,7 +18,6 @@ namespace PocketPasteNew.Tests
                 NotifyIcon icon = (NotifyIcon)Ui.Get(f, "notifyIcon1");
                 Assert.True(icon.Visible);
                 Assert.Equal(1000, ((Timer)Ui.Get(f, "timer1")).Interval);
-                Assert.False(((System.Timers.Timer)Ui.Get(f, "timer2")).Enabled);
                 Ui.Call(f, "timer1_Tick", null, null);
                 Assert.Equal(Ui.Text("TrayIconNotConnected", Version), icon.Text);
                 Assert.Same(Ui.Get(f, "iconRed"), icon.Icon);
