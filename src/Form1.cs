@@ -15,7 +15,7 @@ namespace PocketPasteNew
     {
         private System.Windows.Forms.NotifyIcon notifyIcon1;
         private System.Windows.Forms.ContextMenu contextMenu1;
-        private System.Windows.Forms.MenuItem menuItem2;
+        private System.Windows.Forms.MenuItem menuItemExit;
         private System.Windows.Forms.MenuItem menuItemPasteAs;
         private System.ComponentModel.IContainer components;
         private PasteData pasteData = null;
@@ -25,7 +25,7 @@ namespace PocketPasteNew
         private Icon iconNormal, iconRed, iconGreen, iconAmber, iconTransfer;
         private System.Windows.Forms.Timer timer1;
         private System.Timers.Timer timer2;
-        private System.Windows.Forms.MenuItem menuItem4;
+        private System.Windows.Forms.MenuItem menuItemAbout;
         private RAPI rapi = null;
         private object rapiLock = new object();
         private System.Collections.Hashtable lookUpPaste_Item;
@@ -298,9 +298,9 @@ namespace PocketPasteNew
             this.menuItemPasteAs = new System.Windows.Forms.MenuItem();
             this.menuItem1 = new System.Windows.Forms.MenuItem();
             this.menuItemSettings = new System.Windows.Forms.MenuItem();
-            this.menuItem4 = new System.Windows.Forms.MenuItem();
+            this.menuItemAbout = new System.Windows.Forms.MenuItem();
             this.menuItem6 = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
+            this.menuItemExit = new System.Windows.Forms.MenuItem();
             this.timer1 = new System.Windows.Forms.Timer(this.components);
             // 
             // notifyIcon1
@@ -316,9 +316,9 @@ namespace PocketPasteNew
             this.menuItemPasteAs,
             this.menuItem1,
             this.menuItemSettings,
-            this.menuItem4,
+            this.menuItemAbout,
             this.menuItem6,
-            this.menuItem2});
+            this.menuItemExit});
             this.contextMenu1.Popup += new System.EventHandler(this.contextMenu1_Popup);
             // 
             // menuItemPasteAs
@@ -338,22 +338,22 @@ namespace PocketPasteNew
             this.menuItemSettings.Text = "&Settings...";
             this.menuItemSettings.Click += new System.EventHandler(this.menuItemSettings_Click);
             // 
-            // menuItem4
+            // menuItemAbout
             // 
-            this.menuItem4.Index = 3;
-            this.menuItem4.Text = "&About...";
-            this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+            this.menuItemAbout.Index = 3;
+            this.menuItemAbout.Text = "&About...";
+            this.menuItemAbout.Click += new System.EventHandler(this.menuItemAbout_Click);
             // 
             // menuItem6
             // 
             this.menuItem6.Index = 4;
             this.menuItem6.Text = "-";
             // 
-            // menuItem2
+            // menuItemExit
             // 
-            this.menuItem2.Index = 5;
-            this.menuItem2.Text = "E&xit";
-            this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+            this.menuItemExit.Index = 5;
+            this.menuItemExit.Text = "E&xit";
+            this.menuItemExit.Click += new System.EventHandler(this.menuItemExit_Click);
             // 
             // timer1
             // 
@@ -394,7 +394,7 @@ namespace PocketPasteNew
             base.Hide();
         }
 
-        private void menuItem2_Click(object sender, System.EventArgs e)
+        private void menuItemExit_Click(object sender, System.EventArgs e)
         {
              // Settings are saved before Dispose stops the timers and exits the application.
              settingsDlg.SaveSettings();
@@ -1222,7 +1222,7 @@ namespace PocketPasteNew
 
         }
 
-        private void menuItem4_Click(object sender, System.EventArgs e)
+        private void menuItemAbout_Click(object sender, System.EventArgs e)
         {
             AboutDialog dlg = new AboutDialog();
             dlg.ShowDialog();

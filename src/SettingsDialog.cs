@@ -460,7 +460,7 @@ namespace PocketPasteNew
 			// 
 			this.menuItemDelete.Index = 0;
 			this.menuItemDelete.Text = "&Delete";
-			this.menuItemDelete.Click += new System.EventHandler(this.menuItem2_Click);
+			this.menuItemDelete.Click += new System.EventHandler(this.menuItemDelete_Click);
 			// 
 			// label1
 			// 
@@ -664,7 +664,7 @@ namespace PocketPasteNew
 			this.trackBarUpdateInterval.Enabled = this.checkBoxUpdateInterval.Checked;
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void menuItemDelete_Click(object sender, System.EventArgs e)
 		{
 			deleteSelected();
 		}

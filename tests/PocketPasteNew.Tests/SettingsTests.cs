@@ -103,7 +103,7 @@ namespace PocketPasteNew.Tests
                 SettingsDialog dlg = (SettingsDialog)Ui.Get(f, "settingsDlg");
                 dlg.SetSetting(configKeys.TimerInterval, "7");
                 dlg.SetSetting(configKeys.Directories, @"\Temp;");
-                Ui.Call(f, "menuItem2_Click", null, null);
+                Ui.Call(f, "menuItemExit_Click", null, null);
             });
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\PocketPaste", true))
                 key.DeleteValue("DateTimeFormat", false);

@@ -122,7 +122,7 @@ namespace PocketPasteNew.Tests
                 Form1 f = Ui.Start(Ui.Device(false));
                 SettingsDialog dlg = (SettingsDialog)Ui.Get(f, "settingsDlg");
                 dlg.SetSetting(configKeys.DateTimeFormat, "yyyy");
-                Ui.Call(f, "menuItem2_Click", null, null);
+                Ui.Call(f, "menuItemExit_Click", null, null);
                 Assert.True(f.IsDisposed);
                 Assert.Null(((NotifyIcon)Ui.Get(f, "notifyIcon1")).Icon);
                 Assert.False(((Timer)Ui.Get(f, "timer1")).Enabled);
