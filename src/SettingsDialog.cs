@@ -700,8 +700,8 @@ namespace PocketPasteNew
 			try
 			{
 				using (RegistryKey HKCU = Registry.CurrentUser)
-				using (RegistryKey sub = HKCU.OpenSubKey("Software", true))
-				using (RegistryKey ms = sub.OpenSubKey("Microsoft", true))
+				using (RegistryKey software = HKCU.OpenSubKey("Software", true))
+				using (RegistryKey ms = software.OpenSubKey("Microsoft", true))
 				using (RegistryKey win = ms.OpenSubKey("Windows", true))
 				using (RegistryKey cur = win.OpenSubKey("CurrentVersion", true))
 				using (RegistryKey runKey = cur.OpenSubKey("Run", true))
@@ -855,9 +855,9 @@ namespace PocketPasteNew
 		{
 			try
 			{
-				using (RegistryKey classesKey = Registry.CurrentUser)
+				using (RegistryKey HKCU = Registry.CurrentUser)
 				{
-					RegistryKey software = classesKey.OpenSubKey("Software", true);
+					RegistryKey software = HKCU.OpenSubKey("Software", true);
 					RegistryKey pp = software.CreateSubKey("PocketPaste");
 					foreach (string k in configKeyStrings)
 					{
@@ -880,10 +880,10 @@ namespace PocketPasteNew
 
 		public void SaveSettings()
 		{
-			using (RegistryKey classesKey = Registry.CurrentUser)
+			using (RegistryKey HKCU = Registry.CurrentUser)
 			{
 
-				RegistryKey software = classesKey.OpenSubKey("Software", true);
+				RegistryKey software = HKCU.OpenSubKey("Software", true);
 				RegistryKey pp = software.CreateSubKey("PocketPaste");
 
 				foreach (string k in configKeyStrings)
