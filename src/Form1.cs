@@ -975,24 +975,24 @@ namespace PocketPasteNew
                 // Each upload directory gets a submenu with two entries: the copied file's own
                 // name, and an "enter filename" entry. The directory-only target on the second
                 // entry makes PasteItem ask for a name.
-                foreach (string ddd in remoteDirs)
+                foreach (string remoteDir in remoteDirs)
                 {
-                    string dir = ddd;
+                    string dir = remoteDir;
                     if (!dir.EndsWith("\\"))
                     {
                         dir = dir + "\\";
                     }
 
-                    MenuItem dirmenui = new MenuItem(dir);
+                    MenuItem dirmenu = new MenuItem(dir);
 
-                    MenuItem pastes = new MenuItem("" + dir + filename, pasteHandler);
-                    dirmenui.MenuItems.Add(pastes);
+                    MenuItem nameItem = new MenuItem("" + dir + filename, pasteHandler);
+                    dirmenu.MenuItems.Add(nameItem);
                     Paste_Item pasteitem0;
                     pasteitem0.filename = "" + dir + filename;
                     pasteitem0.format = PasteFormats.File;
-                    lookUpPaste_Item.Add(pastes, pasteitem0);
+                    lookUpPaste_Item.Add(nameItem, pasteitem0);
 
-                    menuItemPasteAs.MenuItems.Add(dirmenui);
+                    menuItemPasteAs.MenuItems.Add(dirmenu);
 
 
 
@@ -1005,7 +1005,7 @@ namespace PocketPasteNew
 
                     lookUpPaste_Item.Add(m, pasteitem);
 
-                    dirmenui.MenuItems.Add(m);
+                    dirmenu.MenuItems.Add(m);
                 }
 
                 Paste_Item pasteitem2;
@@ -1084,7 +1084,7 @@ namespace PocketPasteNew
                         }
 
                         int ii = 1;
-                        foreach (string dirt in remoteDirs)
+                        foreach (string remoteDir in remoteDirs)
                         {
 
                             // Access keys run 1-9 and then A-Z. From the 36th directory on, no key
@@ -1097,17 +1097,17 @@ namespace PocketPasteNew
                             else if (ii >= 36)
                                 c = ' ';
 
-                            String ffs = "&" + c + ". ";
+                            String dirPrefix = "&" + c + ". ";
 
                             ii++;
 
-                            string dir = dirt;
+                            string dir = remoteDir;
                             if (!dir.EndsWith("\\"))
                             {
                                 dir = dir + "\\";
                             }
 
-                            MenuItem dirmenu = new MenuItem(ffs + dir);
+                            MenuItem dirmenu = new MenuItem(dirPrefix + dir);
 
                             String extension = "." + pasteData.LookupFormatExtension(format);
 
@@ -1123,7 +1123,7 @@ namespace PocketPasteNew
                             string[] names = generateNames(dir + filename, extension);
 
                             int ij = 1;
-                            foreach (string os in names)
+                            foreach (string name in names)
                             {
                                 char oc = ij.ToString()[0];
                                 if (ij > 9 && ij < 36)
@@ -1134,13 +1134,13 @@ namespace PocketPasteNew
                                     ij = 32;
 
 
-                                String fffs = "&" + oc + ". ";
+                                String namePrefix = "&" + oc + ". ";
 
                                 ij++;
 
-                                String file = dir + filename + os + extension;
+                                String file = dir + filename + name + extension;
 
-                                MenuItem all = new MenuItem(fffs + file, pasteHandler);
+                                MenuItem nameItem = new MenuItem(namePrefix + file, pasteHandler);
 
 
                                 Paste_Item pasteitem;
@@ -1148,9 +1148,9 @@ namespace PocketPasteNew
                                 pasteitem.filename = file;
                                 pasteitem.format = format;
 
-                                lookUpPaste_Item.Add(all, pasteitem);
+                                lookUpPaste_Item.Add(nameItem, pasteitem);
 
-                                dirmenu.MenuItems.Add(all);
+                                dirmenu.MenuItems.Add(nameItem);
 
                             }
 

@@ -779,9 +779,9 @@ namespace PocketPasteNew
 			string s = GetSetting(configKeys.Directories);
 			string[] directories = ParseUploadDirectories(s);
 			listBox1.Items.Clear();
-			foreach (string t1 in directories)
+			foreach (string dir in directories)
 			{
-				listBox1.Items.Add(t1);
+				listBox1.Items.Add(dir);
 			}
 
 			// The warning is shown after all the controls are filled, so the dialog is still
