@@ -540,7 +540,7 @@ namespace PocketPasteNew
                 return Math.Ceiling(((double)sz) / 1024) + " KB";
             else
             {
-                double d = ((double)sz) / (1024.0 * 1024.0);
+                double d = sz / (1024.0 * 1024.0);
                 d = System.Math.Round(d, 2);
 
                 return d + " MB";

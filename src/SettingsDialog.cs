@@ -733,11 +733,11 @@ namespace PocketPasteNew
 			SetSetting(configKeys.UseTrayIconStates, this.checkBoxIconStates.Checked.ToString());
 			if (checkBoxUpdateInterval.Checked)
 			{
-				SetSetting(configKeys.TimerInterval, ((int)this.trackBarUpdateInterval.Value).ToString());
+				SetSetting(configKeys.TimerInterval, this.trackBarUpdateInterval.Value.ToString());
 			}
 			else
 			{
-				SetSetting(configKeys.TimerInterval, ((int)0).ToString());
+				SetSetting(configKeys.TimerInterval, "0");
 			}
 			SetSetting(configKeys.DateTimeFormat, comboBoxDateTime.Text);
 			string[] res = new string[this.listBox1.Items.Count];
@@ -823,7 +823,7 @@ namespace PocketPasteNew
 			}
 			else
 			{
-				return configDefaults[(int)k].ToString();
+				return configDefaults[index].ToString();
 			}
 		}
 
