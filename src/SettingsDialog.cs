@@ -772,7 +772,7 @@ namespace PocketPasteNew
 			else
 			{
 				this.checkBoxUpdateInterval.Checked = false;
-				this.trackBarUpdateInterval.Value = 1;
+				this.trackBarUpdateInterval.Value = this.trackBarUpdateInterval.Minimum;
 			}
 			updateUpdateIntervalText();
 
