@@ -65,7 +65,6 @@ namespace PocketPasteNew
             bTransferring = false;
             bPreparingTransfer = false;
 
-            ResourceManager resources = new ResourceManager(typeof(Form1));
             iconNormal = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("PocketPasteNew.iconGreen2.ico"));
             iconRed = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("PocketPasteNew.iconRed2.ico"));
             iconGreen = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("PocketPasteNew.iconGreen2.ico"));
@@ -475,8 +474,7 @@ namespace PocketPasteNew
             {
                 try
                 {
-                    DateTime d = DateTime.Now;
-                    DTS = d.ToString(dateFormat);
+                    DTS = DateTime.Now.ToString(dateFormat);
                     fn = prefix + DTS + suffix;
 
                 }
@@ -614,7 +612,7 @@ namespace PocketPasteNew
 
                     }
 
-                    Paste_Item pi = (Paste_Item)lookUpPaste_Item[mi];
+                    Paste_Item pi = (Paste_Item)o;
 
                     this.PasteItem(pi);
 
@@ -652,7 +650,6 @@ namespace PocketPasteNew
                 // Timer ticks renew the pasteData field while the dialogs are open, so the copy
                 // keeps the snapshot taken here.
                 PasteData data = pasteData;
-                string source = pi.filename;
                 string actual = null;
 
                 if (pi.format == PasteFormats.File)
@@ -664,7 +661,7 @@ namespace PocketPasteNew
                     actual = pasteData.GetReadFilename(pi.format);
                 }
 
-                target = source;
+                target = pi.filename;
 
                 if (target == null || target.EndsWith("\\"))
                 {
